@@ -1,6 +1,6 @@
 using Melradex.DataModel.EntitiesFramework;
 using Melradex.DataModel.EntitiesFramework.Core;
-using IniConfigurationHandler;
+using static Melradex.Shared.Configuration.Core.IniConfigurationHandler;
 using Melradex.Shared.DataConnection;
 using Melradex.Shared.DataConnection.Encryption;
 using Melradex.Shared.MelradexException;

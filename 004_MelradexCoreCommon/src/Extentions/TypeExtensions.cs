@@ -212,11 +212,11 @@ namespace Melradex.Core.Common.Extentions
                 }
                 else
                 {
-                    // The converter is looked up for the string value, not for target. When it
-                    // cannot convert, null is returned instead of throwing.
-                    var tc = TypeDescriptor.GetConverter(value);
-                    if (tc.CanConvertTo(target))
-                        return tc.ConvertTo(value, target);
+                    // The converter of target reads the string. When it cannot convert, null is
+                    // returned instead of throwing.
+                    var tc = TypeDescriptor.GetConverter(target);
+                    if (tc.CanConvertFrom(typeof(string)))
+                        return tc.ConvertFrom(value);
                     else
                         return null;
                 }

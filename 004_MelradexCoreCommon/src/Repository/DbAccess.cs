@@ -57,10 +57,10 @@ namespace Melradex.Core.Common.Repository
             using (var p = _adminConnection.TemporarySession.From(x => x.project)
                 .Where(x => x.proj_id == domainId))
             {
-                // First() runs before any LastException check, so a failed or empty query surfaces
-                // from First() itself rather than as MelradexBaseException.
+                // A failed query surfaces from First() itself; no row for the id gives
+                // MelradexBaseException.
                 returnVal = p.First();
-                if (p == null)
+                if (returnVal == null)
                 {
                     throw new MelradexBaseException();
                 }

@@ -93,18 +93,21 @@ namespace Melradex.Core.Common.Serialize
         /// <param name="reader">XmlReader containing the element to read</param>
         private void ReadKeyValuePair(XmlReader reader)
         {
-            // Expects Key then Value as direct children of the current element, in that order.
+            // Enters the inner KeyValuePair element that WriteXml writes, then expects Key then
+            // Value as its children, in that order.
+            reader.ReadStartElement(SerializableKeyValuePair.NODE_NAME_XML_ROOT);
             var key = SerializableKeyValuePair.ReadElement(reader, SerializableKeyValuePair.NODE_NAME_KEY);
             var value = SerializableKeyValuePair.ReadElement(reader, SerializableKeyValuePair.NODE_NAME_VALUE);
             try
             {
-                // The pair read here is not stored, so Key and Value are not set from the XML.
-                new KeyValuePair<string, object>(key, value);
+                // Read values are always strings, whatever type they had when written.
+                Key = key;
+                Value = value;
             }
             catch 
             {
             }
-            // Consumes the closing tag of the enclosing element, so the caller's loop then reaches
+            // Consumes the closing tag of the inner element, so the caller's loop then reaches
             // the next node.
             reader.ReadEndElement();
         }

@@ -10,7 +10,7 @@ namespace Melradex.Core.Common.Serialize
 {
     /// <summary>
     /// List of key/value pairs. Written as a ListSize element followed by pairs named
-    /// KeyValuePair1, KeyValuePair2 and so on; read back from elements named plain KeyValuePair.
+    /// KeyValuePair1, KeyValuePair2 and so on, and read back the same way.
     /// </summary>
     [Serializable]
     [XmlRoot("ListKeyValuePair")]
@@ -67,9 +67,11 @@ namespace Melradex.Core.Common.Serialize
                 {
                     if (!reader.IsEmptyElement)
                     {
-                        // Moves into the first child; the loop then runs until the root's closing
-                        // tag.
+                        // Moves into the first child, the ListSize, which the pairs follow; the
+                        // loop then runs until the root's closing tag.
                         reader.Read();
+                        SerializableListKeyValuePair.ReadElement(reader, SerializableListKeyValuePair.NODE_NAME_LIST_SIZE);
+                        reader.MoveToContent();
                         while (reader.NodeType != XmlNodeType.EndElement)
                         {
                             this.ReadKeyValuePair(reader);
@@ -91,9 +93,9 @@ namespace Melradex.Core.Common.Serialize
         /// <param name="reader">XmlReader containing the element to read</param>
         private void ReadKeyValuePair(XmlReader reader)
         {
-            // The pair is contained in the KeyValuePair node, so we read that first to 
-            // position ourselves at the right place.
-            reader.ReadStartElement(SerializableListKeyValuePair.NODE_NAME_KEY_VALUE_PAIR);
+            // The pair is contained in a numbered KeyValuePair node (KeyValuePair1, ...), so we
+            // read that first to position ourselves at the right place.
+            reader.ReadStartElement();
             
             var key = SerializableListKeyValuePair.ReadElement(reader, SerializableListKeyValuePair.NODE_NAME_KEY);
             var value = SerializableListKeyValuePair.ReadElement(reader, SerializableListKeyValuePair.NODE_NAME_VALUE);
@@ -172,8 +174,7 @@ namespace Melradex.Core.Common.Serialize
         /// <param name="writer">XmlWriter</param>
         private static void WriteKeyValuePair(XmlWriter writer, string key, object val, int index)
         {
-            // The index is appended to the element name, e.g. KeyValuePair2, which
-            // ReadKeyValuePair's plain name check does not match.
+            // The index is appended to the element name, e.g. KeyValuePair2.
             writer.WriteStartElement(SerializableListKeyValuePair.NODE_NAME_KEY_VALUE_PAIR+index);
             SerializableListKeyValuePair.WriteElement(writer, SerializableListKeyValuePair.NODE_NAME_KEY, key);
             SerializableListKeyValuePair.WriteElement(writer, SerializableListKeyValuePair.NODE_NAME_VALUE, val);
