@@ -73,14 +73,15 @@ namespace Melradex.Shared.Configuration.Core {
         }
 
         public static KeyValuePair<int, string> InvokeGetPrivateProfileString(string appName, string keyName) {
-            // The buffer and nSize must agree; longer values are truncated to 255 characters plus
-            // the terminator.
-            var sb = new StringBuilder(256);//max length
+            // The buffer and nSize must agree; longer values are truncated to 1023 characters plus
+            // the terminator. An encrypted SecuritySchemaPassword (Base64 of a DPAPI blob) runs
+            // past 255 characters.
+            var sb = new StringBuilder(1024);//max length
 
             // The ini path is resolved against the current working directory, not the executable's
             // folder.
             var iniFileName = string.Format("{0}\\{1}", System.Environment.CurrentDirectory, ConfigurationHandler.IniFilePath);
-            var retval = GetPrivateProfileString(appName, keyName, string.Empty, sb, 256, iniFileName);
+            var retval = GetPrivateProfileString(appName, keyName, string.Empty, sb, 1024, iniFileName);
             return new KeyValuePair<int, string>(retval, sb.ToString());
         }
 

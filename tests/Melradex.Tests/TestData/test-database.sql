@@ -21,7 +21,6 @@ CREATE USER 'MELRADEX_ADMIN'@'localhost' IDENTIFIED BY 'ADMINPASS1';
 CREATE USER 'intools_login'@'localhost' IDENTIFIED BY 'MixedCase1';
 CREATE USER 'PROJ_LOGIN'@'localhost' IDENTIFIED BY 'ProjPass1';
 GRANT ALL ON MELRADEX.* TO 'MELRADEX_ADMIN'@'localhost';
-GRANT PROCESS ON *.* TO 'MELRADEX_ADMIN'@'localhost';
 GRANT SELECT ON MELRADEX.intools_login TO 'intools_login'@'localhost';
 GRANT SELECT ON MELRADEX_EMPTY.intools_login TO 'intools_login'@'localhost';
 GRANT SELECT, INSERT ON MELRADEX.upd_test TO 'PROJ_LOGIN'@'localhost';
