@@ -1,0 +1,34 @@
+using System;
+using System.Threading;
+using Melradex.Core.Common.EventExtensions;
+using Xunit;
+
+namespace Melradex.Tests
+{
+    public class QuickReleaseEventTests
+    {
+        [Fact]
+        public void ReleasedHandlersStopFiringAndLeaveTheListAfterTheDelay()
+        {
+            var quickEvent = new QuickReleaseEventScheduler().MakeQuickReleaseEvent();
+            int kept = 0, released = 0;
+            bool isReleased = false;
+            var keptHandler = new QuickReleaseEventHandler((s, e) => kept++, () => false);
+            var releasedHandler = new QuickReleaseEventHandler((s, e) => released++, () => isReleased);
+            quickEvent.AddQuickReleaseEventHandler(keptHandler);
+            quickEvent.AddQuickReleaseEventHandler(releasedHandler);
+
+            quickEvent.FireEvent(this, EventArgs.Empty);
+            isReleased = true;
+            quickEvent.FireEvent(this, EventArgs.Empty);
+            quickEvent.RemoveQuickReleaseEventHandler(releasedHandler);
+            int listedAtOnce = quickEvent.GetInvocationList().Length;
+            Thread.Sleep(500);
+
+            Assert.Equal(2, kept);
+            Assert.Equal(1, released);
+            Assert.Equal(2, listedAtOnce);
+            Assert.Equal(new EventHandler[] { keptHandler.EventHandler }, quickEvent.GetInvocationList());
+        }
+    }
+}
