@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Threading;
 using Melradex.Core.Common.EventExtensions;
 using Xunit;
@@ -23,7 +24,11 @@ namespace Melradex.Tests
             quickEvent.FireEvent(this, EventArgs.Empty);
             quickEvent.RemoveQuickReleaseEventHandler(releasedHandler);
             int listedAtOnce = quickEvent.GetInvocationList().Length;
-            Thread.Sleep(500);
+            var pruning = Stopwatch.StartNew();
+            while (quickEvent.GetInvocationList().Length > 1 && pruning.ElapsedMilliseconds < 5000)
+            {
+                Thread.Sleep(20);
+            }
 
             Assert.Equal(2, kept);
             Assert.Equal(1, released);
