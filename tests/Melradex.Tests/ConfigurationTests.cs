@@ -52,10 +52,41 @@ namespace Melradex.Tests
         }
 
         [Fact]
+        public void WithoutAnIniInTheCurrentFolderEachFolderOfPathIsSearched()
+        {
+            string empty = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            string found = Directory.CreateDirectory(Path.Combine(empty, "found")).FullName;
+            File.WriteAllText(Path.Combine(found, "intools.ini"), "[FOUND]\nWhere=path\n");
+            string folder = Environment.CurrentDirectory;
+            string path = Environment.GetEnvironmentVariable("Path");
+            // The handler reads intools.ini once per application domain: a new one searches again.
+            AppDomain domain = AppDomain.CreateDomain("ini search", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                Environment.CurrentDirectory = empty;
+                Environment.SetEnvironmentVariable("Path", Path.Combine(empty, "missing") + ";" + found);
+                domain.DoCallBack(ReadFoundValue);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = folder;
+                Environment.SetEnvironmentVariable("Path", path);
+            }
+
+            Assert.Equal("PATH", domain.GetData("value"));
+            AppDomain.Unload(domain);
+        }
+
+        [Fact]
         public void RawIniValueKeepsItsCaseThroughKernel32()
         {
             Assert.Equal(new KeyValuePair<int, string>(10, "MixedCase1"), AdminConnectionInfoService.InvokeGetPrivateProfileString("database", "SecuritySchemaPassword"));
             Assert.Equal(new KeyValuePair<int, string>(0, ""), AdminConnectionInfoService.InvokeGetPrivateProfileString("database", "NoSuchKey"));
+        }
+
+        private static void ReadFoundValue()
+        {
+            AppDomain.CurrentDomain.SetData("value", IniConfigurationHandler.ConfigurationHandler.GetValue("FOUND", "WHERE"));
         }
 
         [Fact]
