@@ -10,6 +10,7 @@ namespace Melradex.Tests
     /// <summary>
     /// Runs the WinForms load dialog in the Xvfb display while a timer answers it.
     /// </summary>
+    [Collection("WinForms dialogs")]
     public class LoadFileDialogTests
     {
         [Fact]
