@@ -365,6 +365,12 @@ static void PutLabel(int combo)
     }
 }
 
+static int IsHookCombo(int handle)
+{
+    Window *window = Find(handle);
+    return window != NULL && window->byHook && strcasecmp(window->className, "ComboBox") == 0;
+}
+
 static void ShowCombo(int combo)
 {
     Window *window = Find(combo);
@@ -470,7 +476,7 @@ int GetSaveFileName(OpenFileName *ofn)
     }
     for (handle = 1; handle <= MaxWindows; handle++)
     {
-        if (Find(handle) != NULL && windows[handle - 1].byHook && strcasecmp(windows[handle - 1].className, "ComboBox") == 0)
+        if (IsHookCombo(handle))
         {
             ShowCombo(handle);
         }
@@ -483,7 +489,7 @@ int GetSaveFileName(OpenFileName *ofn)
         MakePath(answer, ofn->lpstrDefExt, path, sizeof path);
         for (handle = 1; handle <= MaxWindows; handle++)
         {
-            if (Find(handle) != NULL && windows[handle - 1].byHook && strcasecmp(windows[handle - 1].className, "ComboBox") == 0)
+            if (IsHookCombo(handle))
             {
                 PutLabel(handle);
                 fputs(" (an empty line keeps the selection) ", stderr);
