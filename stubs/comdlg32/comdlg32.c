@@ -1,19 +1,18 @@
 /*
  * Stand-in for Windows' comdlg32.dll and user32.dll, for Mono outside Windows. It serves only the
  * calls that EncodingSaveDialog declares, with the types it declares them with (handles are int,
- * strings UTF-8, OPENFILENAME in the field order of its C# struct). The windows live in one table:
- * GetSaveFileName makes the dialog, the child window handed to the hook, the file-type label (1089)
- * and the file-type combo box (1136), runs the hook, shows the dialog as text on standard error and
- * reads the user's answer from standard input: one line with the file name (an empty line or the
- * end of input cancels), then one line for each combo box the hook added, naming an item (ignoring
- * case; an empty line or an unknown text keeps the selection). Melradex.dll.config points
- * Comdlg32.dll and user32.dll at this library.
+ * pointers pointer-sized, strings UTF-8, OPENFILENAME and NMHDR laid out as Windows has them). The
+ * windows live in one table: GetSaveFileName makes the dialog, the child window handed to the hook,
+ * the file-type label (1089) and the file-type combo box (1136), runs the hook, shows the dialog as
+ * text on standard error and reads the user's answer from standard input: one line with the file
+ * name (an empty line or the end of input cancels), then one line for each combo box the hook added,
+ * naming an item (ignoring case; an empty line or an unknown text keeps the selection).
+ * Melradex.dll.config points Comdlg32.dll and user32.dll at this library.
  */
 #include <stdint.h>
 #include <stdio.h>
 #include <string.h>
 #include <strings.h>
-#include <sys/mman.h>
 #include <unistd.h>
 
 #define MaxWindows 64
@@ -31,9 +30,8 @@
 #define CB_ERR (-1)
 #define CDN_FILEOK (-606)
 #define OFN_ENABLEHOOK 0x00000020
-#define CDERR_MEMALLOCFAILURE 0x0009
 
-typedef int (*HookProc)(int hdlg, int msg, int wParam, int lParam);
+typedef int (*HookProc)(int hdlg, int msg, int wParam, intptr_t lParam);
 
 typedef struct
 {
@@ -51,8 +49,8 @@ typedef struct
 
 typedef struct
 {
-    int HwndFrom;
-    int IdFrom;
+    intptr_t HwndFrom;
+    uintptr_t IdFrom;
     int Code;
 } NotifyHeader;
 
@@ -60,7 +58,7 @@ typedef struct
 {
     int lStructSize;
     void *hwndOwner;
-    int hInstance;
+    void *hInstance;
     char *lpstrFilter;
     char *lpstrCustomFilter;
     int nMaxCustFilter;
@@ -75,10 +73,10 @@ typedef struct
     short nFileOffset;
     short nFileExtension;
     char *lpstrDefExt;
-    int lCustData;
+    intptr_t lCustData;
     HookProc lpfnHook;
     char *lpTemplateName;
-    int pvReserved;
+    void *pvReserved;
     int dwReserved;
     int FlagsEx;
 } OpenFileName;
@@ -99,7 +97,6 @@ typedef struct
 } Window;
 
 static Window windows[MaxWindows];
-static int lastError;
 
 static Window *Find(int handle)
 {
@@ -310,9 +307,10 @@ int SendMessage(int hWnd, int Msg, int wParam, intptr_t lParam)
     return 0;
 }
 
+/* The stand-in has no error of its own, so a false GetSaveFileName is always a cancel. */
 int CommDlgExtendedError(void)
 {
-    return lastError;
+    return 0;
 }
 
 /* One line from file descriptor 0, read a byte at a time so that nothing after it is taken. */
@@ -420,29 +418,14 @@ static void MakePath(const char *name, const char *defaultExtension, char *path,
     }
 }
 
-/* The hook reads WM_NOTIFY's lParam as an int, so the header must lie below 2^31. */
-static int NotifyFileOk(HookProc hook, int dialog, int child)
+static void NotifyFileOk(HookProc hook, int dialog, int child)
 {
-    size_t pageSize = (size_t)sysconf(_SC_PAGESIZE);
-    void *page = mmap((void *)0x10000000, pageSize, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS, -1, 0);
-    NotifyHeader *header;
+    NotifyHeader header;
 
-    if (page == MAP_FAILED)
-    {
-        return 0;
-    }
-    if ((uintptr_t)page >= 0x80000000u)
-    {
-        munmap(page, pageSize);
-        return 0;
-    }
-    header = page;
-    header->HwndFrom = dialog;
-    header->IdFrom = 0;
-    header->Code = CDN_FILEOK;
-    hook(child, WM_NOTIFY, 0, (int)(intptr_t)header);
-    munmap(page, pageSize);
-    return 1;
+    header.HwndFrom = dialog;
+    header.IdFrom = 0;
+    header.Code = CDN_FILEOK;
+    hook(child, WM_NOTIFY, 0, (intptr_t)&header);
 }
 
 int GetSaveFileName(OpenFileName *ofn)
@@ -453,7 +436,6 @@ int GetSaveFileName(OpenFileName *ofn)
     const char *text;
     int dialog, child, handle, confirmed = 0;
 
-    lastError = 0;
     memset(windows, 0, sizeof windows);
     dialog = AddWindow(0, 0, "#32770", ofn->lpstrTitle, 0, 0, 600, 420);
     child = AddWindow(dialog, 0, "#32770", "", 0, 0, 600, 420);
@@ -501,11 +483,11 @@ int GetSaveFileName(OpenFileName *ofn)
         {
             snprintf(ofn->lpstrFile, (size_t)ofn->nMaxFile, "%s", path);
         }
-        confirmed = hook == NULL || NotifyFileOk(hook, dialog, child);
-        if (!confirmed)
+        if (hook != NULL)
         {
-            lastError = CDERR_MEMALLOCFAILURE;
+            NotifyFileOk(hook, dialog, child);
         }
+        confirmed = 1;
     }
 
     if (hook != NULL)

@@ -22,7 +22,7 @@ namespace Melradex.UI.Common.Winforms
         {
             public int lStructSize;
             public IntPtr hwndOwner;
-            public int hInstance;
+            public IntPtr hInstance;
             [MarshalAs(UnmanagedType.LPTStr)]
             public string lpstrFilter;
             [MarshalAs(UnmanagedType.LPTStr)]
@@ -44,11 +44,11 @@ namespace Melradex.UI.Common.Winforms
             public short nFileExtension;
             [MarshalAs(UnmanagedType.LPTStr)]
             public string lpstrDefExt;
-            public int lCustData;
+            public IntPtr lCustData;
             public OFNHookProcDelegate lpfnHook;
             [MarshalAs(UnmanagedType.LPTStr)]
             public string lpTemplateName;
-            public int pvReserved;
+            public IntPtr pvReserved;
             public int dwReserved;
             public int FlagsEx;
         }
@@ -93,7 +93,7 @@ namespace Melradex.UI.Common.Winforms
         /// <summary>
         /// Returning 0 lets the dialog do its default processing for every message.
         /// </summary>
-        int HookProc(int hdlg, int msg, int wParam, int lParam)
+        int HookProc(int hdlg, int msg, int wParam, IntPtr lParam)
         {
             switch (msg)
             {
@@ -118,9 +118,9 @@ namespace Melradex.UI.Common.Winforms
                 DestroyWindow(handle);
         }
 
-        private void Notify(int lParam)
+        private void Notify(IntPtr lParam)
         {
-            NMHDR notifyData = (NMHDR)Marshal.PtrToStructure(new IntPtr(lParam), typeof(NMHDR));
+            NMHDR notifyData = (NMHDR)Marshal.PtrToStructure(lParam, typeof(NMHDR));
             // The combo selection is read only when the user confirms, so a cancelled dialog keeps
             // the earlier encoding.
             if (notifyData.Code == CDN_FILEOK)
@@ -403,8 +403,8 @@ namespace Melradex.UI.Common.Winforms
         [StructLayout(LayoutKind.Sequential)]
         private struct NMHDR
         {
-            public int HwndFrom;
-            public int IdFrom;
+            public IntPtr HwndFrom;
+            public IntPtr IdFrom;
             public int Code;
         }
 
@@ -425,7 +425,7 @@ namespace Melradex.UI.Common.Winforms
         }
 
         // Delegates
-        delegate int OFNHookProcDelegate(int hdlg, int msg, int wParam, int lParam);
+        delegate int OFNHookProcDelegate(int hdlg, int msg, int wParam, IntPtr lParam);
         #endregion
 
         #region Private
