@@ -322,9 +322,9 @@ namespace Melradex.UI.Common.Winforms
             // The native filter uses NUL separators and needs a double NUL at the end; the added
             // NUL plus the string terminator gives that.
             ofn.lpstrFilter = filter.Replace('|', '\0') + '\0';
-            // The padding gives the native code a writable buffer; nMaxFile must equal its length
-            // in characters.
-            ofn.lpstrFile = fileName + new string(' ', 512);
+            // The NUL padding gives the native code a writable buffer that the name box doesn't
+            // show; nMaxFile must equal its length in characters.
+            ofn.lpstrFile = fileName + new string('\0', 512);
             ofn.nMaxFile = ofn.lpstrFile.Length;
             ofn.lpstrFileTitle = Path.GetFileName(fileName) + new string(' ', 512);
             ofn.nMaxFileTitle = ofn.lpstrFileTitle.Length;
