@@ -49,8 +49,8 @@ namespace Melradex.Shared.Configuration.Core
         [ServiceFacadeMethod("GetIniCategoryKeys")]
         public static object GetIniCategoryKeys(ServiceEventArgs args)
         {
-            // The section name is used as given, so a lower-case name finds no section and yields
-            // an empty array.
+            // The section name is upper-cased like the other lookups; an unknown section yields an
+            // empty array.
             string sectionName = Convert.ToString(args[0]);
             return IniConfigurationHandler.ConfigurationHandler.GetKeys(sectionName);
         }

@@ -120,9 +120,10 @@ namespace Melradex.Shared.Configuration.Core
 
             if (Name == "" | Categories.ContainsKey(Name) == false | NewName == "") return false;
             if (NewName.IndexOf('=') != -1 | NewName.IndexOf('[') != -1 | NewName.IndexOf(']') != -1) return false;
+            // A section that already has the new name is not overwritten.
+            if (Categories.ContainsKey(NewName)) return false;
 
-            // The list is added under the new name before the old entry is removed; if NewName
-            // already exists, Add throws and nothing changes.
+            // The list is added under the new name before the old entry is removed.
             SortedList tmp = (SortedList)Categories[Name];
             Categories.Add(NewName, tmp);
             DeleteCategory(Name);
@@ -285,12 +286,13 @@ namespace Melradex.Shared.Configuration.Core
 
             SortedList tmp = (SortedList)Categories[CategoryName];
             if (tmp.ContainsKey(KeyName) == false) return false;
+            // Another key that already has the new name is not overwritten, and both keep their
+            // values.
+            if (NewKeyName != KeyName && tmp.ContainsKey(NewKeyName)) return false;
             // The value keeps its stored case; only the key name changes.
             Object Val = tmp[KeyName];
 
             tmp.Remove(KeyName);
-            // If NewKeyName already exists, Add throws after the old key has been removed, so the
-            // value is lost.
             tmp.Add(NewKeyName, Val);
 
             return true;
@@ -336,9 +338,9 @@ namespace Melradex.Shared.Configuration.Core
         /// <returns></returns>
         public string[] GetKeys(string CategoryName)
         {
-            // No upper-casing here, unlike the other lookups; an unknown section gives an empty
-            // array, not null.
-            SortedList tmp = (SortedList)Categories[CategoryName];
+            // Upper-cased like the other lookups; an unknown section gives an empty array, not
+            // null.
+            SortedList tmp = (SortedList)Categories[CategoryName.ToUpper()];
             if (tmp == null)
             {
                 return new string[0];

@@ -125,6 +125,9 @@ namespace Melradex.Tests
             Assert.False(Handler.AddValue("NO_SUCH", "K", "v"));
             Assert.False(Handler.ModifyValue("T_KEYS", "NAME", ""));
             Assert.True(Handler.ModifyValue("T_KEYS", "name", "changed"));
+            Assert.True(Handler.AddValue("T_KEYS", "TAKEN", "kept"));
+            Assert.False(Handler.RenameKey("T_KEYS", "NAME", "taken"));
+            Assert.Equal(new[] { "CHANGED", "KEPT" }, new[] { Handler.GetValue("T_KEYS", "NAME"), Handler.GetValue("T_KEYS", "TAKEN") });
             Assert.False(Handler.RenameKey("T_KEYS", "NAME", "b#c"));
             Assert.True(Handler.RenameKey("T_KEYS", "NAME", "RENAMED"));
             Assert.Equal("CHANGED", Handler.GetValue("T_KEYS", "RENAMED"));
@@ -146,7 +149,7 @@ namespace Melradex.Tests
             Assert.Null(Handler.GetCategoryName(Handler.GetCategories().Length));
             Assert.Null(Handler.GetValue(handler, 2));
             Assert.Null(Handler.GetKeyName(handler, -1));
-            Assert.Empty(Handler.GetKeys("handler"));
+            Assert.Equal(new[] { "GREETING", "URL" }, Handler.GetKeys("handler"));
         }
 
         [Fact]
