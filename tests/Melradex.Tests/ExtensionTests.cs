@@ -48,9 +48,12 @@ namespace Melradex.Tests
             table.Rows.Add(1, "one");
             table.Rows.Add(2, "two");
             int[,] resized = new[,] { { 1, 2, 3 }, { 4, 5, 6 } }.ResizeArray(3, 4);
+            var distinct = new[] { "apple", "avocado", "banana" }.DistinctBy(s => s[0]);
 
-            Assert.Equal(new[] { "apple", "banana" }, new[] { "apple", "avocado", "banana" }.DistinctBy(s => s[0]));
+            Assert.Equal(2, distinct.Count());
+            Assert.Equal(new[] { "apple", "banana" }, distinct);
             Assert.Equal(new[] { 1, 2, 3, 0, 4, 5, 6, 0, 0, 0, 0, 0 }, resized.Cast<int>());
+            Assert.Equal(new[] { 1, 2 }, new[,] { { 1, 2, 3 }, { 4, 5, 6 } }.ResizeArray(1, 2).Cast<int>());
             Assert.Equal("two", table.TableToDictionary(r => (int)r["id"], r => (string)r["name"])[2]);
             Assert.Equal(new[] { 1, 2 }, new[] { 1, 2, 3 }.DropLast());
             Assert.Empty(new[] { 1 }.DropLast());
@@ -101,6 +104,7 @@ namespace Melradex.Tests
             Assert.Equal(7.0, ConvertExtensions.ConvertToExactType(7, 1));
             Assert.Equal(300.0, (double)ConvertExtensions.ConvertToExactType("314", 0), 6);
             Assert.Null(ConvertExtensions.ConvertToExactType("", 2));
+            Assert.Null(ConvertExtensions.ConvertToExactType(null, 2));
         }
 
         [Fact]
@@ -160,14 +164,19 @@ namespace Melradex.Tests
             Assert.True(5.EqualsIgnoreType(5L));
             Assert.True(5.EqualsIgnoreType("5"));
             Assert.True(" abc ".EqualsIgnoreType("abc"));
-            Assert.True(6.EqualsIgnoreType(5.7));
+            Assert.False(6.EqualsIgnoreType(5.7));
             Assert.False(5.7.EqualsIgnoreType(6));
+            Assert.False(5.EqualsIgnoreType("5.5"));
             Assert.False(5.EqualsIgnoreType(null));
             Assert.True(7.LessThanIgnoreType("3"));
             Assert.False(3.LessThanIgnoreType(7));
             Assert.True("7".LessThanIgnoreType("3"));
+            Assert.True(6.LessThanIgnoreType(5.7));
+            Assert.False("abd".LessThanIgnoreType("abc"));
             Assert.True(3.GreaterThanIgnoreType("7"));
             Assert.False(7.GreaterThanIgnoreType(3));
+            Assert.True(1.GreaterThanIgnoreType(1e20));
+            Assert.False("abc".GreaterThanIgnoreType("abd"));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Melradex.Core.Common.MVVM;
 using Xunit;
 
@@ -12,6 +13,7 @@ namespace Melradex.Tests
     /// </summary>
     public class MessagesTests
     {
+        private static int _sharedCalls;
         private int _calls;
         private string _last;
 
@@ -50,6 +52,29 @@ namespace Melradex.Tests
         }
 
         [Fact]
+        public void RegistrationsFromManyThreadsAreAllKept()
+        {
+            var start = new ManualResetEventSlim();
+            var threads = new Task[4];
+            for (int i = 0; i < threads.Length; i++)
+            {
+                threads[i] = Task.Factory.StartNew(() =>
+                {
+                    start.Wait();
+                    for (int n = 0; n < 500; n++)
+                    {
+                        Manager.Register("parallel", CountShared);
+                    }
+                }, TaskCreationOptions.LongRunning);
+            }
+            start.Set();
+            Task.WaitAll(threads);
+            Manager.NotifyRegistrants("parallel");
+
+            Assert.Equal(2000, _sharedCalls);
+        }
+
+        [Fact]
         public void ACollectedTargetNoLongerFires()
         {
             // Registered from a thread that ends, so no stack holds the target.
@@ -85,6 +110,11 @@ namespace Melradex.Tests
         private void Count()
         {
             _calls++;
+        }
+
+        private static void CountShared()
+        {
+            Interlocked.Increment(ref _sharedCalls);
         }
 
         private void Take(string value)

@@ -149,8 +149,10 @@ namespace Melradex.Core.Common.EventExtensions
 
         public System.EventHandler[] GetInvocationList()
         {
-            // Includes handlers that are already released but not yet pruned.
-            return _handlers.Select(item => item.EventHandler).ToArray();
+            // Includes handlers that are already released but not yet pruned. The lock keeps a
+            // rebuild from changing the set while it is read.
+            lock (_syncObj)
+                return _handlers.Select(item => item.EventHandler).ToArray();
         }
 
         private void QuickReleaeEvent()

@@ -107,9 +107,14 @@ namespace Melradex.Core.Common.Extentions
         {
             var knownKeys = new HashSet<TKey>(comparer);
             // Deferred and order-preserving: the first element seen for each key is kept. The key
-            // set is created once per call and shared by every enumeration of the returned
-            // sequence.
-            return source.Where(element => knownKeys.Add(keySelector(element)));
+            // set is created anew by each enumeration of the returned sequence.
+            foreach (var element in source)
+            {
+                if (knownKeys.Add(keySelector(element)))
+                {
+                    yield return element;
+                }
+            }
         }
 
         /// <summary>
@@ -124,13 +129,14 @@ namespace Melradex.Core.Common.Extentions
         {
             // The first size argument sets dimension 0 and the second sets dimension 1. Array.Copy
             // treats both arrays as flat row-major data, so row j moves to offset j * newRoNum.
-            // Example: 2x3 into 3x4 copies elements 0..2 to 0..2 and 3..5 to 4..6.
+            // Example: 2x3 into 3x4 copies elements 0..2 to 0..2 and 3..5 to 4..6. Rows and
+            // columns past the new sizes are dropped.
             var newArray = new T[newCoNum, newRoNum];
             int columnCount = original.GetLength(1);
             int columnCount2 = newRoNum;
-            for (int i = original.GetUpperBound(0), j = 0; j <= i; j = j + 1)
+            for (int i = Math.Min(original.GetUpperBound(0), newCoNum - 1), j = 0; j <= i; j = j + 1)
             {
-                Array.Copy(original, j * columnCount, newArray, j * columnCount2, columnCount);
+                Array.Copy(original, j * columnCount, newArray, j * columnCount2, Math.Min(columnCount, columnCount2));
             }
             // This only reassigns the local parameter. The caller's array is unchanged, so the
             // return value must be used.

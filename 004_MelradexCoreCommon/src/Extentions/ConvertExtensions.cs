@@ -17,7 +17,8 @@ namespace Melradex.Core.Common.Extentions {
 					o_devideValue /= 100;
 				}
 
-				if (s_value != null && String.IsNullOrEmpty((s_value))) {
+				// Null and an empty string both give null.
+				if (value == null || s_value != null && String.IsNullOrEmpty((s_value))) {
 					return null;
 				}
 				else {

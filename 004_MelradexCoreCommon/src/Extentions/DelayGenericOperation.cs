@@ -34,7 +34,8 @@ namespace Melradex.Core.Common.Extentions {
 
 			while (_waitCounter > 0) {
 				Thread.Sleep(50);
-				--_waitCounter;
+				// Atomic, so a reset by a call meanwhile is not overwritten.
+				Interlocked.Decrement(ref _waitCounter);
 			}
 
 			lock (_syncObj) {

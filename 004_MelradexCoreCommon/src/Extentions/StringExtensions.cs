@@ -75,7 +75,7 @@ namespace Melradex.Core.Common.Extentions
 
             if (succes)
             {
-                return ((int)Math.Round(d)).ToString();
+                return Math.Round(d).ToString();
             }
 
             return val;

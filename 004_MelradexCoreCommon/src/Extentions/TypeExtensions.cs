@@ -69,27 +69,40 @@ namespace Melradex.Core.Common.Extentions
 
             if (tIsNumeric && operandIsNumeric)
             {
-                // other is converted to t's type, so the result depends on argument order.
-                // 6.EqualsIgnoreType(5.7) is true because 5.7 rounds to int 6, while
-                // 5.7.EqualsIgnoreType(6) is false.
-                var newOther = t.GetType() == other.GetType() ? other : Convert.ChangeType(other, t.GetType());
-                if (newOther.Equals(t))
+                // Values of different types are compared as doubles, so no fraction is rounded away
+                // and the order of the arguments doesn't matter: 6.EqualsIgnoreType(5.7) is false.
+                bool sameType = t.GetType() == other.GetType();
+                var newOther = sameType ? other : Convert.ToDouble(other);
+                if (newOther.Equals(sameType ? t : Convert.ToDouble(t)))
                     return true;
             }
 
             var operandAsString = other as string;
             if (tIsNumeric && operandAsString != null && operandAsString.IsNumeric())
             {
-                // Convert.ChangeType parses the string with the current culture.
-                if (Convert.ChangeType(operandAsString, t.GetType()).Equals(t))
-                    return true;
+                // Convert.ChangeType parses the string with the current culture. Text that the
+                // type cannot hold, such as "5.5" or "-" for an int, is not equal.
+                try
+                {
+                    if (Convert.ChangeType(operandAsString, t.GetType()).Equals(t))
+                        return true;
+                }
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                {
+                }
             }
 
             var tAsString = t as string;
             if (operandIsNumeric && tAsString != null && tAsString.IsNumeric())
             {
-                if (Convert.ChangeType(tAsString, other.GetType()).Equals(other))
-                    return true;
+                try
+                {
+                    if (Convert.ChangeType(tAsString, other.GetType()).Equals(other))
+                        return true;
+                }
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                {
+                }
             }
 
             if (operandAsString != null && tAsString != null && operandAsString.Trim().Equals(tAsString.Trim()))
@@ -121,29 +134,48 @@ namespace Melradex.Core.Common.Extentions
 
             if (tIsNumeric && operandIsNumeric)
             {
-                var newOther = t.GetType() == other.GetType() ? other as IComparable : Convert.ChangeType(other, t.GetType()) as IComparable;
-                if (newOther != null && newOther.CompareTo(t as IComparable) < 0)
+                // Values of different types are compared as doubles, so no fraction is rounded away
+                // and a large value doesn't overflow a narrower type.
+                bool sameType = t.GetType() == other.GetType();
+                var newOther = sameType ? other as IComparable : Convert.ToDouble(other);
+                if (newOther != null && newOther.CompareTo(sameType ? t : Convert.ToDouble(t)) < 0)
                     return true;
             }
 
+            // Text that the other value's type cannot hold, such as "5.5" or "-" for an int, gives
+            // no result here.
             if (tIsNumeric && operandAsString != null && operandAsString.IsNumeric())
             {
-                IComparable newOperand = Convert.ChangeType(operandAsString, t.GetType()) as IComparable;
-                if (newOperand != null && newOperand.CompareTo(t as IComparable) < 0)
-                    return true;
+                try
+                {
+                    IComparable newOperand = Convert.ChangeType(operandAsString, t.GetType()) as IComparable;
+                    if (newOperand != null && newOperand.CompareTo(t as IComparable) < 0)
+                        return true;
+                }
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                {
+                }
             }
 
             if (operandIsNumeric && tAsString != null && tAsString.IsNumeric())
             {
-                IComparable newT = Convert.ChangeType(tAsString, other.GetType()) as IComparable;
-                if (newT != null && newT.CompareTo(other) > 0)
-                    return true;
+                try
+                {
+                    IComparable newT = Convert.ChangeType(tAsString, other.GetType()) as IComparable;
+                    if (newT != null && newT.CompareTo(other) > 0)
+                        return true;
+                }
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                {
+                }
             }
 
-            // Both strings must parse as doubles in the current culture here, or double.Parse
-            // throws FormatException.
+            // Two strings compare only when both parse as doubles in the current culture; other
+            // text gives false.
+            double operandNumber, tNumber;
             if (operandAsString != null && tAsString != null
-                && double.Parse(operandAsString) < double.Parse(tAsString.Trim()))
+                && double.TryParse(operandAsString, out operandNumber) && double.TryParse(tAsString.Trim(), out tNumber)
+                && operandNumber < tNumber)
                 return true;
 
             return false;
@@ -172,27 +204,46 @@ namespace Melradex.Core.Common.Extentions
 
             if (tIsNumeric && operandIsNumeric)
             {
-                var newOther = t.GetType() == other.GetType() ? other as IComparable : Convert.ChangeType(other, t.GetType()) as IComparable;
-                if (newOther != null && newOther.CompareTo(t as IComparable) > 0)
+                // Values of different types are compared as doubles, so no fraction is rounded away
+                // and a large value doesn't overflow a narrower type.
+                bool sameType = t.GetType() == other.GetType();
+                var newOther = sameType ? other as IComparable : Convert.ToDouble(other);
+                if (newOther != null && newOther.CompareTo(sameType ? t : Convert.ToDouble(t)) > 0)
                     return true;
             }
 
+            // Text that the other value's type cannot hold, such as "5.5" or "-" for an int, gives
+            // no result here.
             if (tIsNumeric && operandAsString != null && operandAsString.IsNumeric())
             {
-                IComparable newOperand = Convert.ChangeType(operandAsString, t.GetType()) as IComparable;
-                if (newOperand != null && newOperand.CompareTo(t as IComparable) > 0)
-                    return true;
+                try
+                {
+                    IComparable newOperand = Convert.ChangeType(operandAsString, t.GetType()) as IComparable;
+                    if (newOperand != null && newOperand.CompareTo(t as IComparable) > 0)
+                        return true;
+                }
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                {
+                }
             }
 
             if (operandIsNumeric && tAsString != null && tAsString.IsNumeric())
             {
-                IComparable newT = Convert.ChangeType(tAsString, other.GetType()) as IComparable;
-                if (newT != null && newT.CompareTo(other) < 0)
-                    return true;
+                try
+                {
+                    IComparable newT = Convert.ChangeType(tAsString, other.GetType()) as IComparable;
+                    if (newT != null && newT.CompareTo(other) < 0)
+                        return true;
+                }
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                {
+                }
             }
 
+            double operandNumber, tNumber;
             if (operandAsString != null && tAsString != null
-                && double.Parse(operandAsString) > double.Parse(tAsString.Trim()))
+                && double.TryParse(operandAsString, out operandNumber) && double.TryParse(tAsString.Trim(), out tNumber)
+                && operandNumber > tNumber)
                 return true;
 
             return false;

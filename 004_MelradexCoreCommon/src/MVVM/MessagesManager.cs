@@ -45,8 +45,13 @@ namespace Melradex.Core.Common.MVVM {
 					_parameters = new List<KeyValuePair<object, object>>() {new KeyValuePair<object, object>("Key", parameter != null ? parameter.ToString() : string.Empty)};
 				}
 				var paramrsArray = _parameters.ToArray();
-				// Keys and values go out as two parallel arrays that match index by index.
-				comListeners.ForEach(comListener => comListener.SendComMessage(message.ToString(), paramrsArray.Select(item => item.Key.ToString()).ToArray(), paramrsArray.Select(item => item.Value.ToString()).ToArray()));
+				// Keys and values go out as two parallel arrays that match index by index, to a copy
+				// of the listeners, so one may come or go meanwhile.
+				List<MessagesComManager> listeners;
+				lock (comListeners) {
+					listeners = comListeners.ToList();
+				}
+				listeners.ForEach(comListener => comListener.SendComMessage(message.ToString(), paramrsArray.Select(item => item.Key.ToString()).ToArray(), paramrsArray.Select(item => item.Value.ToString()).ToArray()));
 			}
 			catch(Exception) {
 			}
@@ -78,7 +83,11 @@ namespace Melradex.Core.Common.MVVM {
 				actions.ForEach(action => action.DynamicInvoke());
 			}
 
-			comListeners.ForEach(comListener => comListener.SendComMessage(message.ToString(), new string[0], new string[0]));
+			List<MessagesComManager> listeners;
+			lock (comListeners) {
+				listeners = comListeners.ToList();
+			}
+			listeners.ForEach(comListener => comListener.SendComMessage(message.ToString(), new string[0], new string[0]));
 		}
 
 		/// <summary>
@@ -142,12 +151,16 @@ namespace Melradex.Core.Common.MVVM {
 
 		internal void RegisterComManager(MessagesComManager messagesComManager)
 		{
-			comListeners.Add(messagesComManager);
+			lock (comListeners) {
+				comListeners.Add(messagesComManager);
+			}
 		}
 
 		internal void UnRegisterComManager(MessagesComManager messagesComManager)
 		{
-			comListeners.Remove(messagesComManager);
+			lock (comListeners) {
+				comListeners.Remove(messagesComManager);
+			}
 		}
 
 		private void Register(object message, Delegate callback, Type parameterType)
@@ -173,37 +186,43 @@ namespace Melradex.Core.Common.MVVM {
 					throw new ArgumentNullException("method");
 				}
 
-				if (!_map.ContainsKey(message)) {
-					_map[message] = new List<WeakAction>();
-				}
+				// The lock is the one GetActions takes, so lists are made, changed and read one
+				// thread at a time.
+				lock (_map) {
+					if (!_map.ContainsKey(message)) {
+						_map[message] = new List<WeakAction>();
+					}
 
-				// Duplicates are kept: registering the same callback twice makes it run twice, and
-				// one UnRegister removes every match.
-				_map[message].Add(new WeakAction(target, method, actionType));
+					// Duplicates are kept: registering the same callback twice makes it run twice, and
+					// one UnRegister removes every match.
+					_map[message].Add(new WeakAction(target, method, actionType));
+				}
 			}
 
 			internal void RemoveAction(object message, object target, MethodInfo method)
 			{
-				if (!_map.ContainsKey(message)) {
-					return;
-				}
+				lock (_map) {
+					if (!_map.ContainsKey(message)) {
+						return;
+					}
 
-				var weakActions = _map[message];
-				foreach (var weakAction in weakActions.Where(weakAction =>
-															 { var action = weakAction.CreateAction();
-															 // Entries whose target has been collected are
-															 // dropped here as well.
-															 if (action == null)
-															 	return true;
-															 return action.Method == method && action.Target == target;
-			                                                 }).ToArray()) {
-					weakActions.Remove(weakAction);
-				}
+					var weakActions = _map[message];
+					foreach (var weakAction in weakActions.Where(weakAction =>
+																 { var action = weakAction.CreateAction();
+																 // Entries whose target has been collected are
+																 // dropped here as well.
+																 if (action == null)
+																 	return true;
+																 return action.Method == method && action.Target == target;
+				                                                 }).ToArray()) {
+						weakActions.Remove(weakAction);
+					}
 
-				// Removing the emptied key makes TryGetParameterType report no registrants.
-				if (weakActions.Count == 0) {
-					List<WeakAction> _;
-					_map.TryRemove(message, out _);
+					// Removing the emptied key makes TryGetParameterType report no registrants.
+					if (weakActions.Count == 0) {
+						List<WeakAction> _;
+						_map.TryRemove(message, out _);
+					}
 				}
 			}
 
@@ -258,12 +277,14 @@ namespace Melradex.Core.Common.MVVM {
 			{
 				parameterType = null;
 				List<WeakAction> weakActions;
-				if (!_map.TryGetValue(message, out weakActions) || weakActions.Count == 0) {
-					return false;
-				}
+				lock (_map) {
+					if (!_map.TryGetValue(message, out weakActions) || weakActions.Count == 0) {
+						return false;
+					}
 
-				parameterType = weakActions[0].ParameterType;
-				return true;
+					parameterType = weakActions[0].ParameterType;
+					return true;
+				}
 			}
 
 

@@ -37,13 +37,22 @@ namespace Melradex.Core.Common.Repository
             adminConnectionInfo = connInfo;
             _adminConnection = new Melradex.DataModel.EntitiesFramework.OrmExecuter(connInfo);
             _adminConnection.TemporarySession.DbOpen();
-            // The project row must be read before the project connection exists, because that
-            // connection's login name, password and id come from this row.
-            DomainRecord = GetDomainInfo(domainId);
-            _domainId = DomainRecord["proj_id"].ToString();
-            var d = CreateDomainConnectionInfo(adminConnectionInfo, DomainRecord);
-            _domainConnection = new Melradex.DataModel.EntitiesFramework.OrmExecuter(d);
-            _domainConnection.TemporarySession.DbOpen();
+            try
+            {
+                // The project row must be read before the project connection exists, because that
+                // connection's login name, password and id come from this row.
+                DomainRecord = GetDomainInfo(domainId);
+                _domainId = DomainRecord["proj_id"].ToString();
+                var d = CreateDomainConnectionInfo(adminConnectionInfo, DomainRecord);
+                _domainConnection = new Melradex.DataModel.EntitiesFramework.OrmExecuter(d);
+                _domainConnection.TemporarySession.DbOpen();
+            }
+            catch
+            {
+                // No object is returned to dispose, so the open admin connection is closed here.
+                _adminConnection.TemporarySession.DbClose();
+                throw;
+            }
         }
 
         /// <summary>

@@ -72,6 +72,11 @@ namespace Melradex.Core.Common.Serialize
                         }
                         reader.ReadEndElement();
                     }
+                    else
+                    {
+                        // Moves past the empty element, so the enclosing reader goes on after it.
+                        reader.Read();
+                    }
                 }
             }
             catch (Exception ex)
@@ -164,9 +169,9 @@ namespace Melradex.Core.Common.Serialize
         private static void WriteElement(XmlWriter writer, string elementName, object elementValue)
         {
             writer.WriteStartElement(elementName);
-            // WriteValue accepts only simple values; a complex object or null makes it throw,
-            // which surfaces as ArgumentException.
-            writer.WriteValue(elementValue);
+            // WriteValue accepts only simple values; a complex object makes it throw, which
+            // surfaces as ArgumentException. Null is written as an empty string.
+            writer.WriteValue(elementValue ?? string.Empty);
             writer.WriteEndElement();
         }
 

@@ -170,7 +170,8 @@ namespace Melradex.Core.Common.Serialize
         private static void WriteElement(XmlWriter writer, string elementName, object elementValue)
         {
             writer.WriteStartElement(elementName);
-            writer.WriteValue(elementValue);
+            // Null is written as an empty string, which WriteValue takes.
+            writer.WriteValue(elementValue ?? string.Empty);
             writer.WriteEndElement();
         }
 

@@ -36,11 +36,11 @@ namespace Melradex.Core.Common.Serialize
         public SerializableListKeyValuePair(List<SerializableKeyValuePair> otherDictionary)
         {
             _listKeyVal = new List<SerializableKeyValuePair>();
-            // Each pair is copied into a new object, so later changes to the source pairs do not
-            // show here. A null source throws.
+            // Each pair is copied into a new item of this list, so later changes to the source
+            // pairs do not show here. A null source throws.
             foreach (var pair in otherDictionary)
             {
-                _listKeyVal.Add(new SerializableKeyValuePair(pair.Key, pair.Value));
+                Add(new SerializableKeyValuePair(pair.Key, pair.Value));
             }
         }
 
@@ -191,7 +191,8 @@ namespace Melradex.Core.Common.Serialize
         private static void WriteElement(XmlWriter writer, string elementName, object elementValue)
         {
             writer.WriteStartElement(elementName);
-            writer.WriteValue(elementValue);
+            // Null is written as an empty string, which WriteValue takes.
+            writer.WriteValue(elementValue ?? string.Empty);
             writer.WriteEndElement();
         }
 

@@ -191,7 +191,8 @@ namespace Melradex.Core.Common.Serialize
         private string Serialize(T serialize)
         {
             string serializedString;
-            using (var stringWriter = new StringWriter())
+            // The writer reports UTF-8, so the declaration names the Encoding set below.
+            using (var stringWriter = new Utf8StringWriter())
             {
                 var settings = new XmlWriterSettings
                 {
@@ -209,5 +210,15 @@ namespace Melradex.Core.Common.Serialize
             return serializedString;
         }
 
+        /// <summary>
+        /// A StringWriter whose encoding is UTF-8, not the UTF-16 of the string it builds.
+        /// </summary>
+        private class Utf8StringWriter : StringWriter
+        {
+            public override Encoding Encoding
+            {
+                get { return Encoding.UTF8; }
+            }
+        }
     }
 }
