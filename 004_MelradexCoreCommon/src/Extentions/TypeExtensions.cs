@@ -142,8 +142,8 @@ namespace Melradex.Core.Common.Extentions
                     return true;
             }
 
-            // Text that the other value's type cannot hold, such as "5.5" or "-" for an int, gives
-            // no result here.
+            // Text that the type it is converted to cannot hold, such as "5.5" or "-" for an int,
+            // gives no result here.
             if (tIsNumeric && operandAsString != null && operandAsString.IsNumeric())
             {
                 try
@@ -212,8 +212,8 @@ namespace Melradex.Core.Common.Extentions
                     return true;
             }
 
-            // Text that the other value's type cannot hold, such as "5.5" or "-" for an int, gives
-            // no result here.
+            // Text that the type it is converted to cannot hold, such as "5.5" or "-" for an int,
+            // gives no result here.
             if (tIsNumeric && operandAsString != null && operandAsString.IsNumeric())
             {
                 try
