@@ -6,10 +6,10 @@ CREATE DATABASE MELRADEX;
 CREATE DATABASE MELRADEX_EMPTY;
 
 USE MELRADEX_EMPTY;
-SOURCE 001_Melradex/src/Shared/DataConnection/AdminSchema.sql;
+SOURCE src/Shared/DataConnection/AdminSchema.sql;
 
 USE MELRADEX;
-SOURCE 001_Melradex/src/Shared/DataConnection/AdminSchema.sql;
+SOURCE src/Shared/DataConnection/AdminSchema.sql;
 -- The table that the tests' update statements write.
 CREATE TABLE upd_test (n INT);
 INSERT INTO intools_login VALUES ('MELRADEX_ADMIN', 'ADMINPASS1');
