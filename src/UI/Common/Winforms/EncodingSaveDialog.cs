@@ -155,9 +155,8 @@ namespace Melradex.UI.Common.Winforms
             int x = (((screenSize.Right + screenSize.Left) - (dialogSizes.Right - dialogSizes.Left)) / 2);
             int y = (((screenSize.Bottom + screenSize.Top) - (dialogSizes.Bottom - dialogSizes.Top))) / 2;
 
-            // Height grows by OFN_ENABLEHOOK (0x20, 32 pixels) to make room for the added row;
-            // flag 4 keeps the z-order.
-            SetWindowPos(parent, 0, x, y, dialogSizes.Right - dialogSizes.Left, dialogSizes.Bottom - dialogSizes.Top + OFN_ENABLEHOOK, 4u);
+            // Height grows by 32 pixels to make room for the added row; the z-order is kept.
+            SetWindowPos(parent, 0, x, y, dialogSizes.Right - dialogSizes.Left, dialogSizes.Bottom - dialogSizes.Top + 32, SWP_NOZORDER);
         }
 
         public enum PointLocation
@@ -169,9 +168,9 @@ namespace Melradex.UI.Common.Winforms
         private void CreateLabel()
         {
             // Control id 1089 is the file type label; the new label is placed 12 pixels below it.
-            var ftctrl = GetDlgItem(parent, 1089);
+            var fileTypeLabel = GetDlgItem(parent, 1089);
             RECT rc = new RECT();
-            GetWindowRect(ftctrl, ref rc);
+            GetWindowRect(fileTypeLabel, ref rc);
             POINT pt = MakePoint(rc, PointLocation.BottomLeft);
 
             labelHandle = CreateWindowEx(
@@ -190,22 +189,22 @@ namespace Melradex.UI.Common.Winforms
 
             SetWindowText(labelHandle, "&Encoding:");
             // Copying the existing label font keeps the new controls matching the dialog.
-            SetLabelFont(ftctrl);
+            SetLabelFont(fileTypeLabel);
         }
 
-        private POINT MakePoint(RECT Rectangle, PointLocation location)
+        private POINT MakePoint(RECT rectangle, PointLocation location)
         {
             POINT point = new POINT();
 
             switch (location)
             {
                 case PointLocation.BottomLeft:
-                    point.X = Rectangle.Left;
-                    point.Y = Rectangle.Bottom;
+                    point.X = rectangle.Left;
+                    point.Y = rectangle.Bottom;
                     break;
                 case PointLocation.TopRight:
-                    point.X = Rectangle.Right;
-                    point.Y = Rectangle.Top;
+                    point.X = rectangle.Right;
+                    point.Y = rectangle.Top;
                     break;
 
             }
@@ -226,12 +225,12 @@ namespace Melradex.UI.Common.Winforms
         {
             // Control id 1136 is the file type combo; the encoding combo copies its left edge and
             // width and sits 8 pixels below.
-            var encodingWindow = GetDlgItem(parent, 1136);
-            var encodingRect = new RECT();
-            GetWindowRect(encodingWindow, ref encodingRect);
+            var fileTypeCombo = GetDlgItem(parent, 1136);
+            var fileTypeRect = new RECT();
+            GetWindowRect(fileTypeCombo, ref fileTypeRect);
 
-            var encodingPoint = MakePoint(encodingRect, PointLocation.BottomLeft);
-            var encodingPointRight = MakePoint(encodingRect, PointLocation.TopRight);
+            var encodingPoint = MakePoint(fileTypeRect, PointLocation.BottomLeft);
+            var encodingPointRight = MakePoint(fileTypeRect, PointLocation.TopRight);
             int encodingComboWidth = encodingPointRight.X - encodingPoint.X;
 
             var comboBox = CreateWindowEx(

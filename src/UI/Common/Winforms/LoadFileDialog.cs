@@ -90,8 +90,7 @@ namespace Melradex.UI.Common.Winforms
             // from this value.
             saveDialog.Encoding = EncodingType.UTF8;
 
-            var checkResult = saveDialog.ShowDialog(handle);
-            if (checkResult == DialogResult.OK)
+            if (saveDialog.ShowDialog(handle) == DialogResult.OK)
             {
                 // FileName is the padded buffer returned from the native call, so it may carry
                 // trailing characters.
