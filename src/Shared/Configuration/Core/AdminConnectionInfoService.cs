@@ -22,16 +22,16 @@ namespace Melradex.Shared.Configuration.Core {
             try {
                 var dbname = GetProfileString(profile, "Database", "");
                 var dbms = GetProfileString(profile, "DBMS", "");
-                var serveur = "";
-                string u = "";
-                string p = "";
+                var server = "";
+                string login = "";
+                string password = "";
 
                 if (dbms.ToUpper() != "ODBC") {
-                    serveur = GetProfileString(profile, "ServerName", "");
-                    u = GetProfileString(profile, "LogId", "");
-                    p = GetProfileString(profile, "LogPassword", "");
+                    server = GetProfileString(profile, "ServerName", "");
+                    login = GetProfileString(profile, "LogId", "");
+                    password = GetProfileString(profile, "LogPassword", "");
                 } else {
-                    //exemple : DBPARM='Connect=""DSN=melradex_profile;UID=melradex_login;PWD=<password>""'
+                    // example: DBPARM='Connect=""DSN=melradex_profile;UID=melradex_login;PWD=<password>""'
                     dbname = GetProfileString(profile, "DBParm", "");
                     // DBParm is expected to hold the connect string between single quotes; with no
                     // quote IndexOf returns -1, the +1 makes it 0 and the next Substring throws,
@@ -40,33 +40,32 @@ namespace Melradex.Shared.Configuration.Core {
                     dbname = dbname.Substring(0, dbname.IndexOf("'"));
                     // The value after "DSN" is taken up to the next ';' and then reused as the
                     // database name, so an ODBC profile has the same server and database.
-                    serveur = dbname.Substring(dbname.ToUpper().IndexOf("DSN", 0) + 3);
-                    serveur = serveur.Substring(serveur.IndexOf("=", 0) + 1);
-                    if (serveur.Contains(";"))
-                        serveur = serveur.Substring(0, serveur.IndexOf(";", 0));
+                    server = dbname.Substring(dbname.ToUpper().IndexOf("DSN", 0) + 3);
+                    server = server.Substring(server.IndexOf("=", 0) + 1);
+                    if (server.Contains(";"))
+                        server = server.Substring(0, server.IndexOf(";", 0));
 
                     // Key lookups are case-insensitive, but each one matches the first occurrence
                     // anywhere in the string, so a DSN value that contains "UID" or "PWD" would
                     // shift these reads.
-                    u = dbname.Substring(dbname.ToUpper().IndexOf("UID", 0) + 3);
-                    u = u.Substring(u.IndexOf("=", 0) + 1);
-                    if(u.Contains(";"))
-                        u = u.Substring(0, u.IndexOf(";", 0));
+                    login = dbname.Substring(dbname.ToUpper().IndexOf("UID", 0) + 3);
+                    login = login.Substring(login.IndexOf("=", 0) + 1);
+                    if(login.Contains(";"))
+                        login = login.Substring(0, login.IndexOf(";", 0));
 
-                    p = dbname.Substring(dbname.ToUpper().IndexOf("PWD", 0) + 3);
-                    p = p.Substring(p.IndexOf("=", 0) + 1);
-                    if(p.Contains(";"))
-                        p = p.Substring(0, p.IndexOf(";", 0));
+                    password = dbname.Substring(dbname.ToUpper().IndexOf("PWD", 0) + 3);
+                    password = password.Substring(password.IndexOf("=", 0) + 1);
+                    if(password.Contains(";"))
+                        password = password.Substring(0, password.IndexOf(";", 0));
 
-                    dbname = serveur;
+                    dbname = server;
                 }
 
                 var dbType = ConnectionInfo.ConvertDbmsStringToType(dbms);
 
-                var keyValue = GetEncryptedAdminUserAndPassword(u, p, dbType, serveur, dbname);
+                var keyValue = GetEncryptedAdminUserAndPassword(login, password, dbType, server, dbname);
 
-                var cnxInfo = new ConnectionInfo(ApplicationName.Melradex, dbType, serveur, dbname, keyValue.Key, keyValue.Value, "", "", "", "", "", "");
-                return cnxInfo;
+                return new ConnectionInfo(ApplicationName.Melradex, dbType, server, dbname, keyValue.Key, keyValue.Value, "", "", "", "", "", "");
             } catch (Exception e) {
                 throw new MelradexBaseException(e.Message, e);
             }
@@ -90,44 +89,44 @@ namespace Melradex.Shared.Configuration.Core {
             // stored value yields the default.
             section = section.ToUpper().Trim();
             key = key.ToUpper().Trim();
-            var valeur = ConfigurationHandler.GetValue(section, key);
-            if (string.IsNullOrEmpty(valeur))
-                valeur = defaultValue;
-            return valeur;
+            var value = ConfigurationHandler.GetValue(section, key);
+            if (string.IsNullOrEmpty(value))
+                value = defaultValue;
+            return value;
         }
 
         private static KeyValuePair<string, string> GetEncryptedAdminUserAndPassword(string login, string password, DatabaseType databaseType, string server, string database) {
             // Only when no login is configured are the administrator credentials fetched from the
             // database; otherwise the given pair is returned unchanged.
             if(string.IsNullOrEmpty(login)) {
-                string u;
-                var p = string.Empty;
-                var ret = InvokeGetPrivateProfileString("database", "SecuritySchemaPassword");
+                string user;
+                var userPassword = string.Empty;
+                var storedPassword = InvokeGetPrivateProfileString("database", "SecuritySchemaPassword");
                 // A return of 0 means no characters were copied, so an absent key leaves the
                 // password empty and the built-in default applies below.
-                if (ret.Key != 0)
-                    p = ret.Value;
+                if (storedPassword.Key != 0)
+                    userPassword = storedPassword.Value;
 
                 if (databaseType == DatabaseType.MsSql) {
-                    u = "melradex_login";
+                    user = "melradex_login";
                     // An empty password or the placeholder value falls back to the built-in schema
                     // password.
-                    if (string.IsNullOrEmpty(p) || p.Equals("MELRADEX_LOGIN_PWD"))
-                        p = "<melradex-login-password>";
+                    if (string.IsNullOrEmpty(userPassword) || userPassword.Equals("MELRADEX_LOGIN_PWD"))
+                        userPassword = "<melradex-login-password>";
 
                 } else if(databaseType == DatabaseType.MySql) {
-                    u = "intools_login";
-                    if (string.IsNullOrEmpty(p) || p.Equals("INTOOLS_LOGIN"))
-                        p = "<intools-login-password>";
+                    user = "intools_login";
+                    if (string.IsNullOrEmpty(userPassword) || userPassword.Equals("INTOOLS_LOGIN"))
+                        userPassword = "<intools-login-password>";
                 } else
                     throw new ArgumentException("Not supporting encrypted passwords in watcom");
 
                 // A stored value longer than 30 characters is treated as encrypted and decrypted;
                 // shorter values are used as plain text.
-                if (p.Length > 30)
-                    p = Encryptor.Decrypt(p);
+                if (userPassword.Length > 30)
+                    userPassword = Encryptor.Decrypt(userPassword);
 
-                var cnxInfo = new ConnectionInfo(ApplicationName.Melradex, databaseType, server, database, u, p, "", "", "", "", "", "");
+                var cnxInfo = new ConnectionInfo(ApplicationName.Melradex, databaseType, server, database, user, userPassword, "", "", "", "", "", "");
                 // Connects with the schema account only to read the login table; the returned
                 // pair, not this connection info, is what the caller builds its connection from.
                 SqlExecuter.Instance.SetConnectionInfoAndConnect(cnxInfo);
@@ -136,16 +135,16 @@ namespace Melradex.Shared.Configuration.Core {
                     throw new MelradexRuntimeException("Cannot connect to database.Please verify connection parameters into intools.ini file.");
                 }
 
-                using (var o = OrmCommandQueryHelper.From(new OrmExecuter().Session, x => x.@intools_login)
+                using (var query = OrmCommandQueryHelper.From(new OrmExecuter().Session, x => x.intools_login)
                     .Select(x => x.login_name, x => x.login_pass)) {
                     // Only the first row of the login table is used.
-                    var v = o.First();
-                    if (v == null)
+                    var row = query.First();
+                    if (row == null)
                         throw new MelradexRuntimeException("Security problem in the table 'intools_login'.Please contact the System Administrator.");
-                    u = v.login_name;
-                    p = v.login_pass;
+                    user = row.login_name;
+                    userPassword = row.login_pass;
                 }
-                return new KeyValuePair<string, string>(u, p);
+                return new KeyValuePair<string, string>(user, userPassword);
             }
             return new KeyValuePair<string, string>(login, password);
         }
