@@ -133,16 +133,12 @@ namespace Melradex.Core.Common.Extentions
             // columns past the new sizes are dropped.
             var newArray = new T[newCoNum, newRoNum];
             int columnCount = original.GetLength(1);
-            int columnCount2 = newRoNum;
             for (int i = Math.Min(original.GetUpperBound(0), newCoNum - 1), j = 0; j <= i; j = j + 1)
             {
-                Array.Copy(original, j * columnCount, newArray, j * columnCount2, Math.Min(columnCount, columnCount2));
+                Array.Copy(original, j * columnCount, newArray, j * newRoNum, Math.Min(columnCount, newRoNum));
             }
-            // This only reassigns the local parameter. The caller's array is unchanged, so the
-            // return value must be used.
-            original = newArray;
-
-            return original;
+            // The caller's array is unchanged, so the return value must be used.
+            return newArray;
         }
 
         public static Dictionary<TKey, TRow> TableToDictionary<TKey, TRow>(this DataTable table, Func<DataRow, TKey> getKey, Func<DataRow, TRow> getRow)
@@ -231,7 +227,7 @@ namespace Melradex.Core.Common.Extentions
                     // A string that passes IsNumeric is stored as an int, so "42" becomes 42 while
                     // "A1" stays a string. Non-string values, including null, are stored as they
                     // are.
-                    var pkStringVal = pkArray[i].Value == null ? null : (pkArray[i].Value as string);
+                    var pkStringVal = pkArray[i].Value as string;
                     if (pkStringVal != null)
                         if (pkStringVal.IsNumeric())
                             returnPkCollection[pkArray[i].Key] = Convert.ToInt32(pkStringVal);

@@ -18,8 +18,8 @@ namespace Melradex.Core.Common.Extentions {
 			if (_waitTask == null) {
 				lock (_syncObj) {
 					if (_waitTask == null) {
-						TaskScheduler _taskScheduler = TaskScheduler.Current;
-						_waitTask = Task.Factory.StartNew(() => DelayAndThenDoAction(action, _maxWaitCounter, _taskScheduler));
+						TaskScheduler taskScheduler = TaskScheduler.Current;
+						_waitTask = Task.Factory.StartNew(() => DelayAndThenDoAction(action, _maxWaitCounter, taskScheduler));
 						return;
 					}
 				}

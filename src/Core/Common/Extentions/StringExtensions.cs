@@ -71,9 +71,7 @@ namespace Melradex.Core.Common.Extentions
         public static string RoundStringToString(this string val)
         {
             decimal d;
-            bool succes = decimal.TryParse(val, NumberStyles.Any, CultureInfo.CurrentCulture, out d);
-
-            if (succes)
+            if (decimal.TryParse(val, NumberStyles.Any, CultureInfo.CurrentCulture, out d))
             {
                 return Math.Round(d).ToString();
             }

@@ -48,7 +48,7 @@ namespace Melradex.Core.Common.Extentions
         }
 
         /// <summary>
-        /// Check equal of value and is mondotary
+        /// Checks whether the values are equal, ignoring their types.
         /// </summary>
         /// <param name="t">The t.</param>
         /// <param name="other">The other.</param>
@@ -112,7 +112,7 @@ namespace Melradex.Core.Common.Extentions
         }
 
         /// <summary>
-        ///   Checks less than of value and is mondotary
+        /// Checks whether other is less than t, ignoring their types.
         /// </summary>
         /// <param name="t">The t.</param>
         /// <param name="other">The other.</param>
@@ -182,7 +182,7 @@ namespace Melradex.Core.Common.Extentions
         }
 
         /// <summary>
-        /// Greater than check
+        /// Checks whether other is greater than t, ignoring their types.
         /// </summary>
         /// <param name="t">The t.</param>
         /// <param name="other">The other.</param>
