@@ -21,9 +21,7 @@ namespace Melradex.Core.Common.EventExtensions
 
         public void DestroyEvent(QuickReleaseEvent eEvent)
         {
-            QuickReleaseEvent dic;
-
-            _events.TryRemove(eEvent, out dic);
+            _events.TryRemove(eEvent, out _);
         }
 
         private readonly ConcurrentDictionary<QuickReleaseEvent, QuickReleaseEvent> _events =
@@ -44,7 +42,7 @@ namespace Melradex.Core.Common.EventExtensions
         /// Called each time a handler is removed. The lock keeps timer creation and the pending set
         /// consistent with ClearAllReleasedEvents.
         /// </summary>
-        internal void QuickReleaseEvent(QuickReleaseEvent quickReleaseEvent)
+        internal void ScheduleRebuild(QuickReleaseEvent quickReleaseEvent)
         {
             lock (_padLock)
             {
@@ -106,7 +104,7 @@ namespace Melradex.Core.Common.EventExtensions
     }
 
     /// <summary>
-    /// This class is a class to called QuickRelaeEvents;
+    /// An event whose released handlers are dropped by its scheduler.
     /// </summary>
     public class QuickReleaseEvent
     {
@@ -133,7 +131,7 @@ namespace Melradex.Core.Common.EventExtensions
         {
             // Which handlers go is decided by each handler's release function at the next rebuild.
             // This call only schedules that rebuild.
-            QuickReleaeEvent();
+            ScheduleRebuild();
         }
 
         public void FireEvent(object sender, System.EventArgs args)
@@ -155,26 +153,24 @@ namespace Melradex.Core.Common.EventExtensions
                 return _handlers.Select(item => item.EventHandler).ToArray();
         }
 
-        private void QuickReleaeEvent()
+        private void ScheduleRebuild()
         {
-            _scheduler.QuickReleaseEvent(this);
+            _scheduler.ScheduleRebuild(this);
         }
 
         internal void RebuildEvent()
         {
             lock (_syncObj)
             {
+                var tmpHandlers = _handlers.ToArray();
+                // A new set replaces the old one instead of clearing it, so snapshots taken by
+                // FireEvent are not changed.
+                _handlers = new HashSet<QuickReleaseEventHandler>();
+                foreach (var handler in tmpHandlers)
                 {
-                    var tmpHandlers = _handlers.ToArray();
-                    // A new set replaces the old one instead of clearing it, so snapshots taken by
-                    // FireEvent are not changed.
-                    _handlers = new HashSet<QuickReleaseEventHandler>();
-                    foreach (var handler in tmpHandlers)
+                    if (handler.ShouldRegisterEvent())
                     {
-                        if (handler.ShouldRegisterEvent())
-                        {
-                            _handlers.Add(handler);
-                        }
+                        _handlers.Add(handler);
                     }
                 }
             }

@@ -14,7 +14,7 @@ namespace Melradex.Core.Common.MVVM
     {                        
         public event NotifyEvent MessegesManagerEvent;
 
-        #region Construcion
+        #region Construction
 
         public MessagesComManager()
         {            

@@ -40,18 +40,18 @@ namespace Melradex.Core.Common.MVVM {
 			try {
 				// A sequence of key/value pairs is forwarded as-is; any other parameter becomes
 				// one pair keyed "Key" with its ToString text, or an empty string for null.
-				IEnumerable<KeyValuePair<object, object>> _parameters = parameter as IEnumerable<KeyValuePair<object, object>>;
-				if (_parameters == null) {
-					_parameters = new List<KeyValuePair<object, object>>() {new KeyValuePair<object, object>("Key", parameter != null ? parameter.ToString() : string.Empty)};
+				IEnumerable<KeyValuePair<object, object>> parameters = parameter as IEnumerable<KeyValuePair<object, object>>;
+				if (parameters == null) {
+					parameters = new List<KeyValuePair<object, object>>() {new KeyValuePair<object, object>("Key", parameter != null ? parameter.ToString() : string.Empty)};
 				}
-				var paramrsArray = _parameters.ToArray();
+				var parameterArray = parameters.ToArray();
 				// Keys and values go out as two parallel arrays that match index by index, to a copy
 				// of the listeners, so one may come or go meanwhile.
 				List<MessagesComManager> listeners;
 				lock (comListeners) {
 					listeners = comListeners.ToList();
 				}
-				listeners.ForEach(comListener => comListener.SendComMessage(message.ToString(), paramrsArray.Select(item => item.Key.ToString()).ToArray(), paramrsArray.Select(item => item.Value.ToString()).ToArray()));
+				listeners.ForEach(comListener => comListener.SendComMessage(message.ToString(), parameterArray.Select(item => item.Key.ToString()).ToArray(), parameterArray.Select(item => item.Value.ToString()).ToArray()));
 			}
 			catch(Exception) {
 			}
@@ -220,7 +220,6 @@ namespace Melradex.Core.Common.MVVM {
 
 					// Removing the emptied key makes TryGetParameterType report no registrants.
 					if (weakActions.Count == 0) {
-						List<WeakAction> _;
 						_map.TryRemove(message, out _);
 					}
 				}
@@ -260,12 +259,11 @@ namespace Melradex.Core.Common.MVVM {
 					}
 
 					if (weakActions.Count == 0) {
-						List<WeakAction> _;
 						_map.TryRemove(message, out _);
 					}
 				}
 
-				// Invoke the actions in reverse order.
+				// Reversed back to registration order.
 				actions.Reverse();
 				return actions;
 			}
