@@ -43,8 +43,8 @@ namespace Melradex.Core.Common.Repository
                 // connection's login name, password and id come from this row.
                 DomainRecord = GetDomainInfo(domainId);
                 _domainId = DomainRecord["proj_id"].ToString();
-                var d = CreateDomainConnectionInfo(adminConnectionInfo, DomainRecord);
-                _domainConnection = new Melradex.DataModel.EntitiesFramework.OrmExecuter(d);
+                var domainConnectionInfo = CreateDomainConnectionInfo(adminConnectionInfo, DomainRecord);
+                _domainConnection = new Melradex.DataModel.EntitiesFramework.OrmExecuter(domainConnectionInfo);
                 _domainConnection.TemporarySession.DbOpen();
             }
             catch

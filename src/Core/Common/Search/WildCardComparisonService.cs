@@ -181,8 +181,7 @@ namespace Melradex.Core.Common.Search
             {
                 // Same wrapping as Compare: "a*c" becomes "*a*c*", a match anywhere in the
                 // property.
-                string wildCardString = string.Format("{0}{1}{2}", "*", searchText, "*");
-                searchText = wildCardString;
+                searchText = string.Format("{0}{1}{2}", "*", searchText, "*");
                 isWildCard = true;
             }
 

@@ -14,7 +14,7 @@ namespace Melradex.Core.Common.Serialize
     /// &gt; Key, Value. Values are written as typed text but always read back as strings.
     /// </summary>
     [Serializable]
-    [XmlRoot("Dictionary")]
+    [XmlRoot(NODE_NAME_XML_ROOT)]
     public class SerializableDictionary : Dictionary<string, object>, IXmlSerializable
     {
         private const string NODE_NAME_XML_ROOT = "Dictionary";
@@ -192,11 +192,11 @@ namespace Melradex.Core.Common.Serialize
             // Keys and values are joined with no separator, so "ab"+"c" and "a"+"bc" give the same
             // text, and the order follows dictionary enumeration.
             StringBuilder s = new StringBuilder();
-            foreach(KeyValuePair<string , object> user in this)
+            foreach(KeyValuePair<string , object> pair in this)
             {
-                s.Append(user.Key);
-                s.Append(user.Value);
-            };
+                s.Append(pair.Key);
+                s.Append(pair.Value);
+            }
             return s.ToString();
         }
 

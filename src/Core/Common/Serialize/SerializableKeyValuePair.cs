@@ -11,7 +11,7 @@ namespace Melradex.Core.Common.Serialize
     /// Single key/value pair written as KeyValuePair &gt; Key, Value.
     /// </summary>
     [Serializable]
-    [XmlRoot("KeyValuePair")]
+    [XmlRoot(NODE_NAME_XML_ROOT)]
     public class SerializableKeyValuePair : ISerializableKeyValuePair
     {
         private const string NODE_NAME_XML_ROOT = "KeyValuePair";

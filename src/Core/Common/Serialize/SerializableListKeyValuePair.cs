@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -13,7 +12,7 @@ namespace Melradex.Core.Common.Serialize
     /// KeyValuePair1, KeyValuePair2 and so on, and read back the same way.
     /// </summary>
     [Serializable]
-    [XmlRoot("ListKeyValuePair")]
+    [XmlRoot(NODE_NAME_XML_ROOT)]
     public class SerializableListKeyValuePair : List<ISerializableKeyValuePair>,  IXmlSerializable
     {
         private const string NODE_NAME_XML_ROOT = "ListKeyValuePair";
@@ -129,7 +128,7 @@ namespace Melradex.Core.Common.Serialize
 
         public int NumberOfElements
         {
-            get { return this.Count(); }
+            get { return this.Count; }
             // The setter ignores its value; the count always comes from the list items.
             set { return; }
             
@@ -163,9 +162,9 @@ namespace Melradex.Core.Common.Serialize
             }
         }
 
-        private void WriteListSize(XmlWriter writer, int p)
+        private void WriteListSize(XmlWriter writer, int listSize)
         {
-            WriteElement(writer, SerializableListKeyValuePair.NODE_NAME_LIST_SIZE, p);
+            WriteElement(writer, SerializableListKeyValuePair.NODE_NAME_LIST_SIZE, listSize);
         }
 
         /// <summary>
